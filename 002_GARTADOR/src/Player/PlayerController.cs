@@ -6,7 +6,7 @@ using Sirenix.OdinInspector;
 
 namespace GARTADOR.Player
 {
-    public class PlayerController : MonoBehaviour
+    public class PlayerController : MonoBehaviour, IHitReceiver
     {
         public bool IsAlive { get; private set; } = true;
         [field: SerializeField] public float MaxHealth { get; private set; } = 100;

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using Belvovan.RuntimeTerminal.Core;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// The terminal, the SFX manager and the engine stand-in are static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Boots the game as the example does and drives its frames.</summary>
+public static class Game
+{
+    public static void Boot(bool withLevel = false) =>
+        Host.Boot(typeof(Terminal).Assembly, withLevel ? Path.Combine(AppContext.BaseDirectory, "Level.prefab") : null);
+
+    public static void Frames(int count, params KeyCode[] keys)
+    {
+        foreach (var key in keys) Input.SetKey(key, true);
+        for (int i = 0; i < count; i++) Host.Frame();
+        foreach (var key in keys) Input.SetKey(key, false);
+    }
+
+    public static void Press(params KeyCode[] keys) => Frames(1, keys);
+
+    public static void Type(string text)
+    {
+        Input.Type(text);
+        Host.Frame();
+    }
+
+    /// <summary>Runs a console line and the frame that executes it.</summary>
+    public static void Run(string line)
+    {
+        Terminal.EnqueueInput(line);
+        Host.Frame();
+    }
+
+    public static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+
+    /// <summary>The console's output text, or null while it is hidden.</summary>
+    public static string Output => GameObject.Find("Output")?.GetComponent<TextMeshProUGUI>().text;
+    public static string InputLine => Find<TMP_InputField>("Input").text;
+}
