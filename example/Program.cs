@@ -19,6 +19,8 @@ using Object = UnityEngine.Object;
 
 Host.Boot(typeof(Terminal).Assembly, Path.Combine(AppContext.BaseDirectory, "Level.prefab"));
 var shownOutput = "";
+var startedClips = new List<string>();
+AudioSource.PlayStarted += source => startedClips.Add(source.clip.name);
 string line;
 while ((line = Console.ReadLine()) != null)
 {
@@ -53,6 +55,8 @@ while ((line = Console.ReadLine()) != null)
     Input.SetMouse(Vector2.zero);
 
     Console.WriteLine(Status());
+    if (startedClips.Count > 0) Console.WriteLine($"  sound: {string.Join(", ", startedClips)}");
+    startedClips.Clear();
     var output = GameObject.Find("Output")?.GetComponent<TextMeshProUGUI>();
     if (output != null && output.text != shownOutput)
     {

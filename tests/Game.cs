@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Belvovan.RuntimeTerminal.Core;
 using TMPro;
 using UnityEngine;
@@ -34,6 +35,16 @@ public static class Game
     {
         Terminal.EnqueueInput(line);
         Host.Frame();
+    }
+
+    /// <summary>Sets a serialized field, as the inspector would.</summary>
+    public static T Set<T>(this T target, string field, object value)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        var type = target.GetType();
+        while (type.GetField(field, flags) == null && type.GetField($"<{field}>k__BackingField", flags) == null) type = type.BaseType;
+        (type.GetField(field, flags) ?? type.GetField($"<{field}>k__BackingField", flags)).SetValue(target, value);
+        return target;
     }
 
     public static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();

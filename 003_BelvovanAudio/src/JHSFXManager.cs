@@ -41,6 +41,7 @@ namespace Belvovan.Audio {
         }
 
         void Update() {
+            if (AudioListener == null) AudioListener = FindObjectOfType<AudioListener>();
             foreach (var emitter in AudioEmitters) {
                 emitter.PreferredParent = EmitterParent;
                 emitter.EnsureSourceExists();

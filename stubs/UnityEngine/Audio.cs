@@ -1,5 +1,7 @@
 // Stand-in for Unity's audio: AudioSource, AudioClip (blank placeholder clips with a name and a length),
-// AudioListener and AudioMixerGroup. Nothing is heard.
+// AudioListener and AudioMixerGroup. Nothing is heard: a source plays for its clip's length over its pitch.
+using System;
+
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -23,10 +25,21 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public bool loop { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying => false;
+        private float EndTime = -1f;
 
-        public void Play() { }
-        public void Stop() { }
+        /// <summary>Host side: raised when a source starts playing its clip.</summary>
+        public static event Action<AudioSource> PlayStarted;
+
+        public bool isPlaying => isActiveAndEnabled && Time.time < EndTime;
+
+        public void Play()
+        {
+            if (!isActiveAndEnabled || clip == null) return;
+            EndTime = Time.time + clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f);
+            PlayStarted?.Invoke(this);
+        }
+
+        public void Stop() => EndTime = -1f;
     }
 }
 

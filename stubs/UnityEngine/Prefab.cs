@@ -138,7 +138,7 @@ namespace UnityEngine
                     var type = field.FieldType;
                     bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
                     bool creatable = type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) &&
-                                     (type.IsSerializable || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                                     (type.Attributes.HasFlag(TypeAttributes.Serializable) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                                      && type.GetConstructor(Type.EmptyTypes) != null;
                     if (serialized && creatable && field.GetValue(target) == null) field.SetValue(target, Activator.CreateInstance(type));
                 }
