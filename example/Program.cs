@@ -74,7 +74,7 @@ static string Status()
     if (player != null)
     {
         var character = player.CharacterController;
-        parts.Add($"pos={player.RootTransform.position} walk={character.WalkState} grounded={character.Motor.GroundingStatus.IsStableOnGround} health={player.Health:F0}{(player.IsAlive ? "" : " DEAD")}");
+        parts.Add($"pos={player.RootTransform.position} walk={character.WalkState} capsule={character.Motor.Capsule.height:F1} grounded={character.Motor.GroundingStatus.IsStableOnGround} health={player.Health:F0}{(player.IsAlive ? "" : " DEAD")}");
         parts.Add($"focus={Name(player.CurrentlyFocusedInteractable?.gameObject)}");
         parts.Add($"held={Name(Object.FindObjectsOfType<Pickupable>().FirstOrDefault(p => p.HoldingPlayer != null)?.gameObject)}");
     }

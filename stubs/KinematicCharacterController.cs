@@ -1,4 +1,6 @@
 // Stand-in for KinematicCharacterController: the motor and the controller interface that PlayerCharacter implements.
+// Every physics step the motor runs its controller in KCC's order, probes for ground below the capsule and moves by
+// the controller's velocity. It does no sliding collision solve against walls.
 using UnityEngine;
 
 namespace KinematicCharacterController
@@ -34,6 +36,11 @@ namespace KinematicCharacterController
     {
         public ICharacterController CharacterController;
         public LayerMask CollidableLayers = -1;
+        public float MaxStableSlopeAngle = 60f;
+        public float GroundSnappingDistance = 0.1f;
+
+        private float MustUngroundTime;
+        private bool SolveGrounding = true;
 
         public CapsuleCollider Capsule => GetComponent<CapsuleCollider>();
         public Vector3 TransientPosition { get; private set; }
@@ -64,13 +71,65 @@ namespace KinematicCharacterController
             Capsule.center = new Vector3(0, yOffset, 0);
         }
 
-        public void SetGroundSolvingActivation(bool active) { }
+        public void SetGroundSolvingActivation(bool active) => SolveGrounding = active;
         public void SetMovementCollisionsSolvingActivation(bool active) { }
-        public void ForceUnground(float time = 0.1f) { }
+        public void ForceUnground(float time = 0.1f) => MustUngroundTime = time;
+
+        private void FixedUpdate()
+        {
+            if (CharacterController == null) return;
+            float deltaTime = Time.deltaTime;
+            CharacterController.BeforeCharacterUpdate(deltaTime);
+
+            LastGroundingStatus = GroundingStatus;
+            GroundingStatus = default;
+            if (MustUngroundTime > 0) MustUngroundTime -= deltaTime;
+            else if (SolveGrounding) ProbeGround();
+            CharacterController.PostGroundingUpdate(deltaTime);
+
+            var rotation = TransientRotation;
+            CharacterController.UpdateRotation(ref rotation, deltaTime);
+            TransientRotation = rotation;
+            var velocity = BaseVelocity;
+            CharacterController.UpdateVelocity(ref velocity, deltaTime);
+            BaseVelocity = velocity;
+            TransientPosition += BaseVelocity * deltaTime;
+
+            CharacterController.AfterCharacterUpdate(deltaTime);
+            transform.position = TransientPosition;
+            transform.rotation = TransientRotation;
+        }
+
+        /// <summary>Casts down from the capsule's bottom sphere; stable ground within reach snaps the character onto it.</summary>
+        private void ProbeGround()
+        {
+            float radius = Capsule.radius, reach = LastGroundingStatus.IsStableOnGround ? GroundSnappingDistance : 0.02f;
+            if (!Physics.Raycast(TransientPosition + CharacterUp * radius, -CharacterUp, out var hit, radius + reach, CollidableLayers,
+                    QueryTriggerInteraction.Ignore, c => c != Capsule && CharacterController.IsColliderValidForCollisions(c)))
+                return;
+
+            bool stable = Vector3.Angle(hit.normal, CharacterUp) <= MaxStableSlopeAngle;
+            GroundingStatus = new CharacterGroundingReport { FoundAnyGround = true, IsStableOnGround = stable, GroundNormal = hit.normal, GroundCollider = hit.collider };
+            if (!stable) return;
+            TransientPosition += CharacterUp * (radius - hit.distance);
+            if (Vector3.Dot(BaseVelocity, hit.normal) < 0) BaseVelocity = Vector3.ProjectOnPlane(BaseVelocity, hit.normal);
+        }
 
         public Vector3 GetDirectionTangentToSurface(Vector3 direction, Vector3 surfaceNormal) =>
             Vector3.Cross(surfaceNormal, Vector3.Cross(direction, CharacterUp)).normalized;
 
-        public int CharacterOverlap(Vector3 position, Quaternion rotation, Collider[] overlappedColliders, LayerMask layers, QueryTriggerInteraction triggerInteraction) => 0;
+        /// <summary>Counts the colliders whose bounds overlap the capsule's; merely touching (as the ground does) is no overlap.</summary>
+        public int CharacterOverlap(Vector3 position, Quaternion rotation, Collider[] overlappedColliders, LayerMask layers, QueryTriggerInteraction triggerInteraction)
+        {
+            const float skin = 0.01f;
+            var capsule = new Bounds(position + rotation * Capsule.center, new Vector3(2 * Capsule.radius, Capsule.height, 2 * Capsule.radius) - Vector3.one * (2 * skin));
+            int count = 0;
+            foreach (var collider in Physics.Colliders(layers, triggerInteraction))
+            {
+                if (count < overlappedColliders.Length && collider != Capsule && CharacterController.IsColliderValidForCollisions(collider) && collider.bounds.Intersects(capsule))
+                    overlappedColliders[count++] = collider;
+            }
+            return count;
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace UnityEngine
         public static Vector3 forward => new Vector3(0, 0, 1);
         public static Vector3 right => new Vector3(1, 0, 0);
 
+        public float this[int index] => index == 0 ? x : index == 1 ? y : z;
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;

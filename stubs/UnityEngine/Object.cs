@@ -227,6 +227,7 @@ namespace UnityEngine
             set => rotation = Quaternion.LookRotation(value);
         }
 
+        public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
     }
