@@ -76,7 +76,8 @@ static string Status()
         var character = player.CharacterController;
         parts.Add($"pos={player.RootTransform.position} walk={character.WalkState} capsule={character.Motor.Capsule.height:F1} grounded={character.Motor.GroundingStatus.IsStableOnGround} health={player.Health:F0}{(player.IsAlive ? "" : " DEAD")}");
         parts.Add($"focus={Name(player.CurrentlyFocusedInteractable?.gameObject)}");
-        parts.Add($"held={Name(Object.FindObjectsOfType<Pickupable>().FirstOrDefault(p => p.HoldingPlayer != null)?.gameObject)}");
+        foreach (var pickup in Object.FindObjectsOfType<Pickupable>())
+            parts.Add($"{pickup.name}={pickup.transform.position}{(pickup.HoldingPlayer != null ? " held" : "")}");
     }
     var thrower = Object.FindObjectOfType<PlayerLightballThrower>();
     var ball = Object.FindObjectOfType<PlayerLight>();

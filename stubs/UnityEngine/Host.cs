@@ -21,9 +21,6 @@ namespace UnityEngine
         internal static Assembly[] Assemblies = new Assembly[0];
         private static float FixedTimeLeft;
 
-        /// <summary>Raised after each fixed step's scripts: the physics step.</summary>
-        internal static event Action<float> PhysicsStep;
-
         /// <summary>Starts the game as the Unity player does, with the given level prefab as its scene.</summary>
         public static void Boot(Assembly game, string levelPrefab = null)
         {
@@ -101,7 +98,7 @@ namespace UnityEngine
                 FixedTimeLeft -= Time.fixedDeltaTime;
                 Time.InFixedStep = true;
                 SendAll("FixedUpdate");
-                PhysicsStep?.Invoke(Time.fixedDeltaTime);
+                Physics.Simulate(Time.fixedDeltaTime);
                 Time.InFixedStep = false;
             }
         }
