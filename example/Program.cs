@@ -18,6 +18,9 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 Host.Boot(typeof(Terminal).Assembly, Path.Combine(AppContext.BaseDirectory, "Level.prefab"));
+// A caller of the game's hit interface, as a weapon or a trap would be: "hit DAMAGE" in the console.
+Terminal.RegisterCommand("hit", args => Object.FindObjectsOfType<MonoBehaviour>().OfType<IHitReceiver>().First()
+    .TriggerHit(null, new HitData { damage = float.Parse(args[0], CultureInfo.InvariantCulture) }), "Hits the player", "hit [damage]");
 var shownOutput = "";
 var startedClips = new List<string>();
 AudioSource.PlayStarted += source => startedClips.Add(source.clip.name);
@@ -87,6 +90,8 @@ static string Status()
     if (pedestal != null) parts.Add($"pedestal={pedestal.ChargeProgress:F2} text={text?.alpha:F2}");
     var output = GameObject.Find("Output");
     if (output != null) parts.Add($"console input=\"{GameObject.Find("Input").GetComponent<TMP_InputField>().text}\"");
+    var head = GameObject.Find("Sphere");
+    if (head != null) parts.Add($"head={head.transform.position}");
     var crosshair = GameObject.Find("Crosshair");
     if (crosshair != null) parts.Add($"crosshair={crosshair.GetComponent<CanvasGroup>().alpha:F2} {crosshair.GetComponent<Image>().color}");
     return string.Join(" ", parts);

@@ -40,11 +40,19 @@ public static class Game
     /// <summary>Sets a serialized field, as the inspector would.</summary>
     public static T Set<T>(this T target, string field, object value)
     {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        var type = target.GetType();
-        while (type.GetField(field, flags) == null && type.GetField($"<{field}>k__BackingField", flags) == null) type = type.BaseType;
-        (type.GetField(field, flags) ?? type.GetField($"<{field}>k__BackingField", flags)).SetValue(target, value);
+        Field(target, field).SetValue(target, value);
         return target;
+    }
+
+    public static T Get<T>(this object target, string field) => (T)Field(target, field).GetValue(target);
+
+    private static FieldInfo Field(object target, string name)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        FieldInfo field = null;
+        for (var type = target.GetType(); field == null; type = type.BaseType)
+            field = type.GetField(name, flags) ?? type.GetField($"<{name}>k__BackingField", flags);
+        return field;
     }
 
     public static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();

@@ -132,7 +132,7 @@ public class InteractionTests : IDisposable
     public void AFullChargeUnlocksThePedestalOnceAndItCannotBeUsedAfter()
     {
         int fired = 0;
-        ((UnityEvent)typeof(PedestalInteractable).GetField("OptionalInteraction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Pedestal)).AddListener(() => fired++);
+        Pedestal.Get<UnityEvent>("OptionalInteraction").AddListener(() => fired++);
         WalkToPedestal();
         Game.Frames(100, KeyCode.E);
         Game.Frames(90);
