@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Belvovan.RuntimeTerminal.Core;
+using GARTADOR.Player;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The terminal, the SFX manager and the engine stand-in are static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -60,4 +63,27 @@ public static class Game
     /// <summary>The console's output text, or null while it is hidden.</summary>
     public static string Output => GameObject.Find("Output")?.GetComponent<TextMeshProUGUI>().text;
     public static string InputLine => Find<TMP_InputField>("Input").text;
+}
+
+/// <summary>A test on the example's level, with the clips that start (the radio's aside).</summary>
+public abstract class LevelTest : IDisposable
+{
+    protected readonly List<string> Sounds = new List<string>();
+    protected readonly PlayerController Player;
+
+    protected LevelTest()
+    {
+        Game.Boot(withLevel: true);
+        AudioSource.PlayStarted += OnPlayStarted;
+        Player = Object.FindObjectOfType<PlayerController>();
+        Game.Frames(10);
+        Sounds.Clear();
+    }
+
+    public void Dispose() => AudioSource.PlayStarted -= OnPlayStarted;
+
+    private void OnPlayStarted(AudioSource source)
+    {
+        if (!source.clip.name.StartsWith("radio")) Sounds.Add(source.clip.name);
+    }
 }

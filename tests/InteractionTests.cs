@@ -10,28 +10,15 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class InteractionTests : IDisposable
+public class InteractionTests : LevelTest
 {
-    private readonly List<string> Sounds = new List<string>();
-    private readonly PlayerController Player;
     private readonly PedestalInteractable Pedestal;
     private readonly Pickupable Box;
 
     public InteractionTests()
     {
-        Game.Boot(withLevel: true);
-        AudioSource.PlayStarted += OnPlayStarted;
-        Player = Object.FindObjectOfType<PlayerController>();
         Pedestal = Object.FindObjectOfType<PedestalInteractable>();
         Box = Object.FindObjectOfType<Pickupable>();
-        Game.Frames(10);
-    }
-
-    public void Dispose() => AudioSource.PlayStarted -= OnPlayStarted;
-
-    private void OnPlayStarted(AudioSource source)
-    {
-        if (!source.clip.name.StartsWith("radio")) Sounds.Add(source.clip.name);
     }
 
     private static void Look(float yaw, float pitch)

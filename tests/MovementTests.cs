@@ -5,25 +5,14 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class MovementTests : IDisposable
+public class MovementTests : LevelTest
 {
-    private readonly List<string> Sounds = new List<string>();
-    private readonly PlayerController Player;
     private readonly PlayerCharacter Character;
 
     public MovementTests()
     {
-        Game.Boot(withLevel: true);
-        AudioSource.PlayStarted += OnPlayStarted;
-        Player = Object.FindObjectOfType<PlayerController>();
         Character = Player.CharacterController;
-        Game.Frames(30);
-        Sounds.Clear();
     }
-
-    public void Dispose() => AudioSource.PlayStarted -= OnPlayStarted;
-
-    private void OnPlayStarted(AudioSource source) => Sounds.Add(source.clip.name.TrimEnd('1', '2', '3'));
 
     private Vector3 Position => Player.RootTransform.position;
 
@@ -41,7 +30,7 @@ public class MovementTests : IDisposable
         Assert.InRange(Position.z, 3.5f, 5f);
         Assert.Equal(0f, Position.x, 2);
         Assert.True(Character.Motor.GroundingStatus.IsStableOnGround);
-        Assert.InRange(Sounds.FindAll(s => s == "step").Count, 2, 3);
+        Assert.InRange(Sounds.FindAll(s => s.StartsWith("step")).Count, 2, 3);
 
         Input.SetMouse(new Vector2(90, 0));
         Game.Frames(1);
@@ -53,7 +42,7 @@ public class MovementTests : IDisposable
 
         Sounds.Clear();
         Game.Frames(60);
-        Assert.DoesNotContain("step", Sounds);
+        Assert.DoesNotContain(Sounds, s => s.StartsWith("step"));
     }
 
     [Fact]

@@ -6,24 +6,14 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class ThrowAndHitTests : IDisposable
+public class ThrowAndHitTests : LevelTest
 {
-    private readonly List<string> Sounds = new List<string>();
-    private readonly PlayerController Player;
     private readonly PlayerLightballThrower Thrower;
 
     public ThrowAndHitTests()
     {
-        Game.Boot(withLevel: true);
-        AudioSource.PlayStarted += OnPlayStarted;
-        Player = Object.FindObjectOfType<PlayerController>();
         Thrower = Object.FindObjectOfType<PlayerLightballThrower>();
-        Game.Frames(10);
     }
-
-    public void Dispose() => AudioSource.PlayStarted -= OnPlayStarted;
-
-    private void OnPlayStarted(AudioSource source) => Sounds.Add(source.clip.name);
 
     private static Light BallLight => Object.FindObjectsOfType<PlayerLight>().Length > 0 ? Object.FindObjectOfType<PlayerLight>().GetComponent<Light>() : null;
 
