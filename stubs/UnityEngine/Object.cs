@@ -107,7 +107,7 @@ namespace UnityEngine
             for (var t = transform; !(t is null); t = t.parent)
             {
                 var found = t.gameObject.GetComponent<T>();
-                if (found != null && !(found is Object o && o == null)) return found;
+                if (found != null) return found;
             }
             return default;
         }

@@ -53,14 +53,7 @@ namespace UnityEngine
                         fields.Add((go.AddComponent(FindType(component.GetProperty("type").GetString())), component));
                 }
                 foreach (var (target, item) in fields)
-                {
-                    if (!item.TryGetProperty("fields", out var values)) continue;
-                    foreach (var value in values.EnumerateObject())
-                    {
-                        var field = FindField(target.GetType(), value.Name) ?? throw new MissingFieldException(target.GetType().Name, value.Name);
-                        field.SetValue(target, Convert(value.Value, field.FieldType, named));
-                    }
-                }
+                    if (item.TryGetProperty("fields", out var values)) SetFields(target, values, named);
             }
             finally
             {
@@ -123,9 +116,17 @@ namespace UnityEngine
                 return array;
             }
             var instance = Activator.CreateInstance(type);
-            foreach (var value in json.EnumerateObject())
-                FindField(type, value.Name).SetValue(instance, Convert(value.Value, FindField(type, value.Name).FieldType, named));
+            SetFields(instance, json, named);
             return instance;
+        }
+
+        private static void SetFields(object target, JsonElement values, Dictionary<string, Object> named)
+        {
+            foreach (var value in values.EnumerateObject())
+            {
+                var field = FindField(target.GetType(), value.Name) ?? throw new MissingFieldException(target.GetType().Name, value.Name);
+                field.SetValue(target, Convert(value.Value, field.FieldType, named));
+            }
         }
 
         /// <summary>As Unity's serializer does, fills serialized fields of [Serializable] classes and lists that are null.</summary>
