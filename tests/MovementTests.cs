@@ -40,6 +40,12 @@ public class MovementTests : LevelTest
         Assert.True(Position.x - start.x > 4f);
         Assert.InRange(Vector3.Angle(Character.Motor.CharacterForward, Vector3.right), 0f, 5f);
 
+        start = Position;
+        Game.Frames(90, KeyCode.S);
+        Assert.True(start.x - Position.x > 3f);
+        Assert.Equal(0f, Position.y, 2);
+        Assert.True(Character.Motor.GroundingStatus.IsStableOnGround);
+
         Sounds.Clear();
         Game.Frames(60);
         Assert.DoesNotContain(Sounds, s => s.StartsWith("step"));
