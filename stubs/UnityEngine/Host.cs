@@ -63,7 +63,14 @@ namespace UnityEngine
 
         private static void Run(PlayerLoopSystem system)
         {
-            system.updateDelegate?.Invoke();
+            try
+            {
+                system.updateDelegate?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             foreach (var sub in system.subSystemList ?? new PlayerLoopSystem[0]) Run(sub);
         }
 
