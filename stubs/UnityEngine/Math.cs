@@ -63,7 +63,7 @@ namespace UnityEngine
             float angle = Angle(a, b);
             if (angle < 1e-3f) return Lerp(a, b, t);
             Vector3 axis = Cross(a, b);
-            if (axis.sqrMagnitude < 1e-10f) axis = Mathf.Abs(a.y / ma) < 0.9f ? up - a * (a.y / (ma * ma)) : Cross(a, right);
+            if (axis.sqrMagnitude < 1e-10f) axis = Mathf.Abs(a.y / ma) < 0.9f ? ProjectOnPlane(up, a) : Cross(a, right);
             return Quaternion.AngleAxis(angle * t, axis) * (a / ma) * (ma + (mb - ma) * t);
         }
 
