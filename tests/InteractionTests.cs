@@ -105,6 +105,18 @@ public class InteractionTests : LevelTest
     }
 
     [Fact]
+    public void Mouse0ThrowsTheBoxWhileItIsOutOfFocus()
+    {
+        Look(45, -32);
+        Game.Press(KeyCode.E);
+        Look(90, 0);
+        Assert.Null(Player.CurrentlyFocusedInteractable);
+        Game.Press(KeyCode.Mouse0);
+        Assert.False(Player.IsHolding(Box));
+        Assert.Equal(PlayerLightballThrower.EState.Idle, Object.FindObjectOfType<PlayerLightballThrower>().State);
+    }
+
+    [Fact]
     public void ForceDropIfHeldLetsGoOfTheBox()
     {
         Look(45, -32);

@@ -76,15 +76,32 @@ public class MovementTests : LevelTest
     [Fact]
     public void NoStandingUpUnderALowCeiling()
     {
+        GameObject Ceiling()
+        {
+            var ceiling = new GameObject("Ceiling", typeof(BoxCollider));
+            ceiling.transform.position = Position + Vector3.up * 1.5f;
+            return ceiling;
+        }
+
         Game.Press(KeyCode.LeftControl);
-        var ceiling = new GameObject("Ceiling", typeof(BoxCollider));
-        ceiling.transform.position = Position + Vector3.up * 1.5f;
+        var ceiling = Ceiling();
         Game.Frames(10);
         Assert.Equal(KPlayerCharacterWalkState.Crouching, Character.WalkState);
 
         Object.Destroy(ceiling);
         Game.Frames(3);
         Assert.Equal(KPlayerCharacterWalkState.Walking, Character.WalkState);
+
+        // Released under the ceiling, then held again: still crouched once clear.
+        Game.Press(KeyCode.LeftControl);
+        ceiling = Ceiling();
+        Game.Frames(10);
+        Input.SetKey(KeyCode.LeftControl, true);
+        Game.Frames(1);
+        Object.Destroy(ceiling);
+        Game.Frames(3);
+        Assert.Equal(KPlayerCharacterWalkState.Crouching, Character.WalkState);
+        Input.SetKey(KeyCode.LeftControl, false);
     }
 
     [Fact]

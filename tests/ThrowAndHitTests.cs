@@ -100,6 +100,7 @@ public class ThrowAndHitTests : LevelTest
         Assert.NotNull(head.GetComponent<Rigidbody>());
         Game.Frames(120);
         Assert.Equal(0.5f, head.transform.position.y, 2);
+        Assert.Equal(head.transform.position, Player.PlayerCameraTransform.position);
         Assert.Single(Object.FindObjectsOfType<SphereCollider>(), c => c.name == "Sphere");
     }
 }

@@ -209,6 +209,11 @@ namespace GARTADOR.Player
 
                 return;
             }
+            else if (newWalkState == KPlayerCharacterWalkState.Crouching)
+            {
+                // Crouch requested again before uncrouching
+                ShouldBeCrouching = true;
+            }
 
             WalkState = newWalkState;
             // Character physics instantly react to walk state on TrySetWalkState.

@@ -88,7 +88,7 @@ namespace GARTADOR.Player
         { 
             get
             {
-                return CurrentlyFocusedInteractable != null && IsCurrentlyUsedInteractablePickupable;
+                return CurrentlyUsedInteractable != null && IsCurrentlyUsedInteractablePickupable;
             }
         }
 
@@ -296,6 +296,8 @@ namespace GARTADOR.Player
             headRb.AddRelativeTorque(0f, 0f, rollDirection.magnitude * .1f, ForceMode.VelocityChange);
             headRb.angularDrag = 10f;
             headRb.interpolation = RigidbodyInterpolation.Interpolate;
+
+            PlayerCameraTransform.SetParent(head.transform);
         }
 
         #endregion
