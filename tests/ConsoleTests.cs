@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Belvovan.RuntimeTerminal.Core;
 using Belvovan.RuntimeTerminal.Misc;
 using UnityEngine;
+using UnityEngine.LowLevel;
 using UnityEngine.UI;
 using Xunit;
 
@@ -140,6 +142,18 @@ public class ConsoleTests
         Assert.Contains("<color=#999999>plain</color>", Game.Output);
         Assert.Contains("<color=#FFCC80>careful</color>", Game.Output);
         Assert.Contains(ErrorColor + "broken</color>", Game.Output);
+    }
+
+    [Fact]
+    public void QuittingTakesTheTerminalOutOfThePlayerLoopAndKeepsTheGamesOwnSystems()
+    {
+        var loop = PlayerLoop.GetCurrentPlayerLoop();
+        loop.subSystemList = loop.subSystemList.Append(new PlayerLoopSystem { type = typeof(ConsoleTests) }).ToArray();
+        PlayerLoop.SetPlayerLoop(loop);
+        Host.Quit();
+        var systems = PlayerLoop.GetCurrentPlayerLoop().subSystemList;
+        Assert.Contains(systems, s => s.type == typeof(ConsoleTests));
+        Assert.DoesNotContain(systems.SelectMany(s => s.subSystemList ?? new PlayerLoopSystem[0]), s => s.type == typeof(Terminal));
     }
 
     [Theory]

@@ -267,7 +267,7 @@ namespace Belvovan.RuntimeTerminal.Core
 
         private static void InsertTerminalLoop()
         {
-            var defaultSystemList = PlayerLoop.GetDefaultPlayerLoop();
+            var defaultSystemList = PlayerLoop.GetCurrentPlayerLoop();
 
             var subSystemList = defaultSystemList.subSystemList;
             var updateIndex = Array.FindIndex(subSystemList, x => x.type == typeof(UnityEngine.PlayerLoop.Update));
@@ -290,7 +290,7 @@ namespace Belvovan.RuntimeTerminal.Core
 
         private static void RemoveTerminalLoop()
         {
-            var defaultSystemList = PlayerLoop.GetDefaultPlayerLoop();
+            var defaultSystemList = PlayerLoop.GetCurrentPlayerLoop();
 
             var subSystemList = defaultSystemList.subSystemList;
             var updateIndex = Array.FindIndex(subSystemList, x => x.type == typeof(UnityEngine.PlayerLoop.Update));
@@ -299,6 +299,7 @@ namespace Belvovan.RuntimeTerminal.Core
 
             updateList.RemoveAll(x => x.type == typeof(Terminal));
 
+            updateSystem.subSystemList = updateList.ToArray();
             defaultSystemList.subSystemList[updateIndex] = updateSystem;
 
             PlayerLoop.SetPlayerLoop(defaultSystemList);
