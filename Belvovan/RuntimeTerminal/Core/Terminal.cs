@@ -166,7 +166,7 @@ namespace Belvovan.RuntimeTerminal.Core
             };
 
             if (withLog)
-                Log($"> {input}");
+                Log($"{InputPrefix} {input}");
 
             if (withHistory)
                 ActiveTerminalInstance.AppendInputToHistory(input);

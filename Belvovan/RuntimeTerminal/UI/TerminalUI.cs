@@ -12,7 +12,7 @@ namespace Belvovan.RuntimeTerminal.UI
 {
     public class TerminalUI : MonoBehaviour
     {
-        private int UsedMessageCap => DisplayedMessageCap > 1024 ? 1024 : DisplayedMessageCap;
+        private int UsedMessageCap => DisplayedMessageCap > Terminal.MessageBufferSize ? Terminal.MessageBufferSize : DisplayedMessageCap;
 
         [SerializeField] private int DisplayedMessageCap = 256;
 
