@@ -267,9 +267,9 @@ namespace Belvovan.RuntimeTerminal.Core
 
         private static void InsertTerminalLoop()
         {
-            var defaultSystemList = PlayerLoop.GetCurrentPlayerLoop();
+            var playerLoop = PlayerLoop.GetCurrentPlayerLoop();
 
-            var subSystemList = defaultSystemList.subSystemList;
+            var subSystemList = playerLoop.subSystemList;
             var updateIndex = Array.FindIndex(subSystemList, x => x.type == typeof(UnityEngine.PlayerLoop.Update));
             var updateSystem = subSystemList[updateIndex];
             var updateList = new List<PlayerLoopSystem>(updateSystem.subSystemList);
@@ -283,16 +283,16 @@ namespace Belvovan.RuntimeTerminal.Core
             updateList.Insert(0, terminalLoopUpdate);
 
             updateSystem.subSystemList = updateList.ToArray();
-            defaultSystemList.subSystemList[updateIndex] = updateSystem;
+            playerLoop.subSystemList[updateIndex] = updateSystem;
 
-            PlayerLoop.SetPlayerLoop(defaultSystemList);
+            PlayerLoop.SetPlayerLoop(playerLoop);
         }
 
         private static void RemoveTerminalLoop()
         {
-            var defaultSystemList = PlayerLoop.GetCurrentPlayerLoop();
+            var playerLoop = PlayerLoop.GetCurrentPlayerLoop();
 
-            var subSystemList = defaultSystemList.subSystemList;
+            var subSystemList = playerLoop.subSystemList;
             var updateIndex = Array.FindIndex(subSystemList, x => x.type == typeof(UnityEngine.PlayerLoop.Update));
             var updateSystem = subSystemList[updateIndex];
             var updateList = new List<PlayerLoopSystem>(updateSystem.subSystemList);
@@ -300,9 +300,9 @@ namespace Belvovan.RuntimeTerminal.Core
             updateList.RemoveAll(x => x.type == typeof(Terminal));
 
             updateSystem.subSystemList = updateList.ToArray();
-            defaultSystemList.subSystemList[updateIndex] = updateSystem;
+            playerLoop.subSystemList[updateIndex] = updateSystem;
 
-            PlayerLoop.SetPlayerLoop(defaultSystemList);
+            PlayerLoop.SetPlayerLoop(playerLoop);
         }
 
         #endregion
