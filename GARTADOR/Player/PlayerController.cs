@@ -64,10 +64,10 @@ namespace GARTADOR.Player
                     return;
                 }
 
-                float tmpDamage = value - _Health;
+                float tmpChange = value - _Health;
 
                 _Health = value;
-                EventHealthChanged?.Invoke(tmpDamage);
+                EventHealthChanged?.Invoke(tmpChange);
 
                 if (_Health <= 0)
                 {

@@ -81,9 +81,9 @@ namespace GARTADOR.Player
 
                 #region Position
                 Vector3 Diff = PickupAnchor.Position - RB.transform.position;
-                Vector3 Clamped = (Diff * (deltaTime * PickupSpeed * 1f)) - RB.velocity + PlayerController.Velocity;
+                Vector3 VelocityChange = (Diff * (deltaTime * PickupSpeed)) - RB.velocity + PlayerController.Velocity;
 
-                RB.AddForce(Clamped, ForceMode.VelocityChange);
+                RB.AddForce(VelocityChange, ForceMode.VelocityChange);
                 #endregion
 
                 #region Rotation

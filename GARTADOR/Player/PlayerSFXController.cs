@@ -59,7 +59,7 @@ namespace GARTADOR.Player
             }
         }
 
-        public void ResetFootSetp()
+        public void ResetFootStep()
         {
             CurrentFootStepCD = 0f;
         }

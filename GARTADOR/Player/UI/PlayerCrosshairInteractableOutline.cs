@@ -79,14 +79,14 @@ namespace GARTADOR.Player.UI
                 return;
             }
 
-            bool Current = ObservedInteractable.CanBeInteractedWith();
+            bool CanInteract = ObservedInteractable.CanBeInteractedWith();
 
-            if(Current != CouldInteractWithObserved)
+            if(CanInteract != CouldInteractWithObserved)
             {
-                UpdateColors(Current);
+                UpdateColors(CanInteract);
             }
 
-            CouldInteractWithObserved = ObservedInteractable.CanBeInteractedWith();
+            CouldInteractWithObserved = CanInteract;
         }
 
         void UpdateVisibility (bool tween = true)
